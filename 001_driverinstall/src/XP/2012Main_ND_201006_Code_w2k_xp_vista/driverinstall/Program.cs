@@ -24,7 +24,7 @@ namespace talnovo
         {
             get
             {
-                if (IntPtr.Size == 8)
+                if (Environment.Is64BitOperatingSystem)
                     return CPUMode.x64;
                 else
                     return CPUMode.x32;
