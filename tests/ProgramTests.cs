@@ -11,8 +11,8 @@ using Xunit;
 public class ProgramTests
 {
     static readonly string Root = FindRoot(AppContext.BaseDirectory);
-    static readonly string DriverInstall = Path.Combine(Root, "001_driverinstall/src/XP/2012Main_ND_201006_Code_w2k_xp_vista/driverinstall/bin/Debug/net48");
-    static readonly string CallTool = Path.Combine(Root, "002_CallAlririoLiquidDownloadTool/src/CallAlririoLiquidDownloadTool/bin/Debug/net48");
+    static readonly string DriverInstall = Path.Combine(Root, "driverinstall/bin/Debug/net48");
+    static readonly string CallTool = Path.Combine(Root, "CallAlririoLiquidDownloadTool/bin/Debug/net48");
     const string Box = "Alririo Inc.";
 
     static string FindRoot(string dir) =>
