@@ -30,31 +30,31 @@ namespace Call_Download_Tool
             try
             {
                 Console.Title = "Call Alririo Liquid Download Tool";
-                IntPtr l_IntPtr_1 = Program.FindWindow(null, "Call Alririo Liquid Download Tool");
-                if (l_IntPtr_1 != IntPtr.Zero)
+                IntPtr l_ConsoleWindow = Program.FindWindow(null, "Call Alririo Liquid Download Tool");
+                if (l_ConsoleWindow != IntPtr.Zero)
                 {
-                    ShowWindow(l_IntPtr_1, 0);
+                    ShowWindow(l_ConsoleWindow, 0);
                 }
-                int l_int_1 = 0;
+                int l_WaitCount = 0;
                 do
                 {
                     System.Threading.Thread.Sleep(10);
                     Application.DoEvents();
-                    l_int_1++;
-                } while (l_int_1 < 500);
+                    l_WaitCount++;
+                } while (l_WaitCount < 500);
 
-                IntPtr l_IntPtr_2 = Program.FindWindow(null, "Alririo Liquid Tool");
-                if ((int)l_IntPtr_2 > 0)
+                IntPtr l_LiquidToolWindow = Program.FindWindow(null, "Alririo Liquid Tool");
+                if ((int)l_LiquidToolWindow > 0)
                 {
-                    ShowWindow(l_IntPtr_2, 0);
-                    SendMessage((int)l_IntPtr_2, WM_SYSCOMMAND, SC_CLOSE, 0);
+                    ShowWindow(l_LiquidToolWindow, 0);
+                    SendMessage((int)l_LiquidToolWindow, WM_SYSCOMMAND, SC_CLOSE, 0);
                 }
-                string l_string_1 = string.Empty;
+                string l_Msg = string.Empty;
                 using (StreamReader l_StreamReader = new StreamReader(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"Call_Download_Tool\Msg.txt"))
                 {
-                    l_string_1 = l_StreamReader.ReadToEnd();
+                    l_Msg = l_StreamReader.ReadToEnd();
                 }
-                DialogResult l_DialogResult = MessageBox.Show(l_string_1, "Alririo Inc.",
+                DialogResult l_DialogResult = MessageBox.Show(l_Msg, "Alririo Inc.",
                       MessageBoxButtons.OK,
                       MessageBoxIcon.Exclamation,
                       MessageBoxDefaultButton.Button1,
