@@ -57,7 +57,7 @@ namespace talnovo
                         }
                         else//32
                         {                            
-                            int ServicePack = int.Parse(OSInfo.ServicePack.ToString().Replace("Service Pack", "").Trim());
+                            int ServicePack = int.Parse(OSInfo.ServicePack.Replace("Service Pack", "").Trim());
                             if (ServicePack < 2)
                             {
                                 return;
@@ -133,10 +133,8 @@ namespace talnovo
         static string Show_Locale_Message(string KeyWord)
         {
             ResourceManager rm = new ResourceManager("talnovo.LiquidStr", Assembly.GetExecutingAssembly());
-           
-            CultureInfo ci = new CultureInfo(CultureInfo.CurrentCulture.Name);
 
-            switch (ci.Name)
+            switch (CultureInfo.CurrentCulture.Name)
             {
                 case "zh-TW":
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-TW");
@@ -149,8 +147,7 @@ namespace talnovo
                     break;
             }                                    
 
-            string Msg = rm.GetString(KeyWord, Thread.CurrentThread.CurrentCulture);
-            return Msg;
+            return rm.GetString(KeyWord, Thread.CurrentThread.CurrentCulture);
         }
 
     }
